@@ -5,18 +5,21 @@ using Xunit;
 
 namespace WindowsUpdateAsync.Tests
 {
-    // Runs the built program as a process in a fresh working directory, on the machine state given, and reads its wucli.log.
+    // Runs the built program as a process in a fresh working directory, on the machine state given, and reads its wucli.log;
+    // what the program prints (the advapi32.dll stand-in's InitiateShutdown) is kept in output.
     public class WindowsUpdateAsyncTests
     {
-        static string Run(params string[] state)
+        string output;
+
+        string Run(params string[] state)
         {
             string dir = Directory.CreateTempSubdirectory().FullName;
-            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "WindowsUpdateAsync.dll")) { WorkingDirectory = dir };
+            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "WindowsUpdateAsync.dll")) { WorkingDirectory = dir, RedirectStandardOutput = true };
             start.Environment["WUA_STANDIN"] = Path.Combine(dir, "state.txt");
             if (state.Length > 0)
                 File.WriteAllLines(start.Environment["WUA_STANDIN"], state);
             using (Process process = Process.Start(start))
-                process.WaitForExit();
+                output = process.StandardOutput.ReadToEnd();
             return File.ReadAllText(Path.Combine(dir, "wucli.log"));
         }
 
@@ -48,13 +51,17 @@ namespace WindowsUpdateAsync.Tests
             Assert.Contains("Downloaded Good\nInstalled:  + Good\nAll Done!!!!", log);
             Assert.DoesNotContain("Downloaded Refused", log);
             Assert.DoesNotContain("+ Refused", log);
+            Assert.Contains("Rebooting at", log);
+            Assert.DoesNotContain("Error", log);
+            Assert.StartsWith("InitiateShutdown localhost", output);
         }
 
         [Fact]
-        public void AFailingInstallationLogsFailed()
+        public void AFailingInstallationLogsFailedAndDoesNotReboot()
         {
             string log = Run("Update;Title=Broken;IsInstalled=0;DeploymentAction=Installation;InstallFails=1");
-            Assert.Contains("Downloaded Broken\nFailed:  + Broken\nAll Done!!!!", log);
+            Assert.EndsWith("Downloaded Broken\nFailed:  + Broken\nAll Done!!!!\n", log);
+            Assert.Equal("", output);
         }
 
         [Fact]
