@@ -70,7 +70,7 @@ namespace WindowsUpdateAsync
 
 
 
-                    UpdateCollection upadtesdownloaded = new UpdateCollection();
+                    UpdateCollection updatesDownloaded = new UpdateCollection();
                     foreach (IUpdate patchesavail in sresult.Updates)
                     {
                         if (patchesavail.IsDownloaded)
@@ -78,14 +78,14 @@ namespace WindowsUpdateAsync
                             File.AppendAllText("wucli.log", "Downloaded " + patchesavail.Title);
                             File.AppendAllText("wucli.log", System.Environment.NewLine);
 
-                            upadtesdownloaded.Add(patchesavail);
+                            updatesDownloaded.Add(patchesavail);
 
                         }
                     }
 
 
                     IUpdateInstaller installer = session.CreateUpdateInstaller();
-                    installer.Updates = upadtesdownloaded;
+                    installer.Updates = updatesDownloaded;
 
                     onProgressChangedInstall _onProgressChangedInstall = new onProgressChangedInstall();
                     onCompletedInstall _onCompletedInstall = new onCompletedInstall();
@@ -100,17 +100,17 @@ namespace WindowsUpdateAsync
                     // end sample code for async calls with BeginInstall()
 
                     
-                    for (int count = 0; count < upadtesdownloaded.Count; count++)
+                    for (int count = 0; count < updatesDownloaded.Count; count++)
                     {
                         if (installationRes.HResult == 0)
                         {
                             patchcount = patchcount + 1;
-                            File.AppendAllText("wucli.log", "Installed:  + " + upadtesdownloaded[count].Title);
+                            File.AppendAllText("wucli.log", "Installed:  + " + updatesDownloaded[count].Title);
                             File.AppendAllText("wucli.log", System.Environment.NewLine);
                         }
                         else
                         {
-                            File.AppendAllText("wucli.log", "Failed:  + " + upadtesdownloaded[count].Title);
+                            File.AppendAllText("wucli.log", "Failed:  + " + updatesDownloaded[count].Title);
                             File.AppendAllText("wucli.log", System.Environment.NewLine);
                         }
 
