@@ -58,7 +58,7 @@ namespace WindowsUpdateAsync
                     UpdateDownloader downloader = session.CreateUpdateDownloader();
                     downloader.Updates = sresult.Updates;
                     onDownloadProgress _onDownloadProgress = new onDownloadProgress();
-                    onDownloadCompletedComeback _onDownloadCompleted = new onDownloadCompletedComeback();
+                    onDownloadCompleted _onDownloadCompleted = new onDownloadCompleted();
                     IDownloadJob downloadJob;
                     downloadJob = downloader.BeginDownload(_onDownloadProgress, _onDownloadCompleted, null);
                     // wait for the job for complete before ending the download, based on the example by microsoft  

@@ -2,7 +2,7 @@ using WUApiLib;
 
 namespace WindowsUpdateAsync
 {
-    class onDownloadCompletedComeback : IDownloadCompletedCallback
+    class onDownloadCompleted : IDownloadCompletedCallback
     {
         public void Invoke(IDownloadJob downloadJob, IDownloadCompletedCallbackArgs callbackArgs)
         {
