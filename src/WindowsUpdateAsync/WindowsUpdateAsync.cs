@@ -89,14 +89,14 @@ namespace WindowsUpdateAsync
 
                     onProgressChangedInstall _onProgressChangedInstall = new onProgressChangedInstall();
                     onCompletedInstall _onCompletedInstall = new onCompletedInstall();
-                    IInstallationJob _IInstallJob;
+                    IInstallationJob installJob;
 
-                    _IInstallJob = installer.BeginInstall(_onProgressChangedInstall, _onCompletedInstall, null);
+                    installJob = installer.BeginInstall(_onProgressChangedInstall, _onCompletedInstall, null);
 
                     // wait for the job for complete before ending the local install, based on the example by microsoft  
                     //ref: https://docs.microsoft.com/en-us/windows/win32/api/wuapi/nf-wuapi-iupdateInstaller-endinstall  
-                    while (!_IInstallJob.IsCompleted) {   }
-                    IInstallationResult installationRes = installer.EndInstall(_IInstallJob);
+                    while (!installJob.IsCompleted) {   }
+                    IInstallationResult installationRes = installer.EndInstall(installJob);
                     // end sample code for async calls with BeginInstall()
 
                     
